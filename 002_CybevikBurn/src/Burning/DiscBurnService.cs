@@ -20,7 +20,7 @@ public sealed class DiscBurnService
     public async Task BurnAsync(
         string sourcePath,
         string recorderId,
-        string volumeLabel,
+        string? volumeLabel,
         bool verifyAfterBurn,
         IProgress<BurnProgressReport>? progress,
         CancellationToken cancellationToken = default)
@@ -120,7 +120,6 @@ public sealed class DiscBurnService
             writer.ClientName = "Cybevik";
             // Closing the media means nothing more can be appended to the disc later.
             writer.ForceMediaToBeClosed = true;
-            writer.MediaHeuristicallyBlank = true;
 
             if (!writer.IsRecorderSupported(recorder))
             {
