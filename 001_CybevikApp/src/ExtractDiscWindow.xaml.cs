@@ -52,6 +52,8 @@ public partial class ExtractDiscWindow
             // Read after RunAsync returns; it may be null, in which case the status falls back to
             // "Complete" and Open folder does nothing.
             _resultFolder = _runner.ResultFolder;
+            // Taken before the final report below replaces it.
+            var runnerStatus = StatusText.Text;
 
             ApplyProgress(new RipProgressReport
             {
@@ -63,10 +65,9 @@ public partial class ExtractDiscWindow
             TitleText.Text = "Extraction complete";
             // A status mentioning "queued" comes from the runner's last report and is kept so that
             // notice is not replaced by the folder path.
-            if (!StatusText.Text.Contains("queued", StringComparison.OrdinalIgnoreCase))
-            {
-                StatusText.Text = _resultFolder ?? "Complete";
-            }
+            StatusText.Text = runnerStatus.Contains("queued", StringComparison.OrdinalIgnoreCase)
+                ? runnerStatus
+                : _resultFolder ?? "Complete";
 
             OpenFolderButton.IsEnabled = true;
         }

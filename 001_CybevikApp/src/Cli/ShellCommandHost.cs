@@ -109,6 +109,9 @@ public static class ShellCommandHost
         {
             // Only reached when no valid --output was given; cancelling the dialog or leaving no
             // kind selected aborts with no extraction.
+            // The dialog is the app's first window; closing it must not shut the app down before the
+            // extract window opens. App shuts down itself once TryHandle returns.
+            Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
             var destDialog = new ExtractDestinationDialog(normalizedDrive + ":\\");
             if (destDialog.ShowDialog() != true || destDialog.SelectedKind is not { } dialogKind)
                 return;
