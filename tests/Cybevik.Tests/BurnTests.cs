@@ -7,7 +7,7 @@ namespace Cybevik.Tests;
 /// <summary>
 /// Burns onto the IMAPI2 stand-in, whose recorder id names the file the image is written to.
 /// </summary>
-public class BurnTests
+public class BurnTests : IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("cybevik-burn-").FullName;
 
@@ -60,7 +60,7 @@ public class BurnTests
 
     private string MakeSourceFolder()
     {
-        var source = Directory.CreateTempSubdirectory("cybevik-source-").FullName;
+        var source = Directory.CreateDirectory(Path.Combine(_folder, "source")).FullName;
         File.WriteAllText(Path.Combine(source, "readme.txt"), "Cybevik burn test");
         Directory.CreateDirectory(Path.Combine(source, "photos"));
         File.WriteAllBytes(Path.Combine(source, "photos", "trip.jpg"), Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray());
@@ -69,7 +69,7 @@ public class BurnTests
 
     private void AssertSameFiles(string source, string image)
     {
-        var extracted = Directory.CreateTempSubdirectory("cybevik-readback-").FullName;
+        var extracted = Directory.CreateDirectory(Path.Combine(_folder, "readback")).FullName;
         new IsoImageService().ExtractAll(image, extracted, null);
         string[] Files(string root) => [.. Directory.GetFiles(root, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(root, f)).Order()];
 
@@ -79,4 +79,6 @@ public class BurnTests
             Assert.Equal(File.ReadAllBytes(Path.Combine(source, file)), File.ReadAllBytes(Path.Combine(extracted, file)));
         }
     }
+
+    public void Dispose() => Directory.Delete(_folder, recursive: true);
 }

@@ -4,7 +4,7 @@ using Cybevik.Core.Processing;
 
 namespace Cybevik.Tests;
 
-public class ConvertTests
+public class ConvertTests : IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("cybevik-convert-").FullName;
 
@@ -63,6 +63,8 @@ public class ConvertTests
     {
         Assert.Equal(Media.Run("sh", "-c", "command -v ffmpeg").Trim(), MediaUpscaleService.FindFfmpeg());
     }
+
+    public void Dispose() => Directory.Delete(_folder, recursive: true);
 }
 
 /// <summary>Reports on the calling thread, so every report has arrived when the call returns.</summary>

@@ -33,13 +33,12 @@ public class EncodeQueueTests
             PostRipEncode = EncodeTargetFormat.Mp4
         };
 
-        await runner.RunAsync(
-            StandInDrive.Letter,
-            Directory.CreateTempSubdirectory("cybevik-queue-").FullName,
-            options,
-            new SynchronousProgress<RipProgressReport>(reports.Add));
+        var output = Directory.CreateTempSubdirectory("cybevik-queue-").FullName;
+
+        await runner.RunAsync(StandInDrive.Letter, output, options, new SynchronousProgress<RipProgressReport>(reports.Add));
 
         Assert.Equal([(Path.Combine(runner.ResultFolder!, "Feature.mkv"), EncodeTargetFormat.Mp4)], EncodeQueue.TakeAll());
         Assert.Contains("queued", reports[^1].Message);
+        Directory.Delete(output, recursive: true);
     }
 }

@@ -5,18 +5,18 @@ using Cybevik.Core.Models;
 namespace Cybevik.Tests;
 
 [Collection(StandInDriveCollection.Name)]
-public class ExtractTests(StandInDrive drive)
+public class ExtractTests(StandInDrive drive) : IDisposable
 {
-    private readonly string _output = Directory.CreateTempSubdirectory("cybevik-extract-").FullName;
+    private readonly string _folder = Directory.CreateTempSubdirectory("cybevik-extract-").FullName;
 
     [Fact]
     public async Task ExtractsLargestTitleSetToFeatureMkv()
     {
         var runner = new DiscExtractRunner();
 
-        await runner.RunAsync(StandInDrive.Letter, _output, new ExtractDiscOptions(), null);
+        await runner.RunAsync(StandInDrive.Letter, _folder, new ExtractDiscOptions(), null);
 
-        Assert.Equal(_output, Path.GetDirectoryName(runner.ResultFolder));
+        Assert.Equal(_folder, Path.GetDirectoryName(runner.ResultFolder));
         Assert.Equal(["Feature.mkv"], Directory.GetFiles(runner.ResultFolder!).Select(Path.GetFileName));
         Assert.InRange(Media.Duration(Path.Combine(runner.ResultFolder!, "Feature.mkv")), 3.8, 4.2);
     }
@@ -25,12 +25,12 @@ public class ExtractTests(StandInDrive drive)
     public async Task ExtractsClipsAndCopiesMenus()
     {
         var runner = new DiscExtractRunner();
-        await runner.RunAsync(StandInDrive.Letter, _output, new ExtractDiscOptions { ExtractScope = DvdExtractScope.Clips }, null);
+        await runner.RunAsync(StandInDrive.Letter, _folder, new ExtractDiscOptions { ExtractScope = DvdExtractScope.Clips }, null);
         Assert.Equal(["VTS_02.mkv"], Directory.GetFiles(runner.ResultFolder!).Select(Path.GetFileName));
         Assert.InRange(Media.Duration(Path.Combine(runner.ResultFolder!, "VTS_02.mkv")), 0.8, 1.2);
         var clipsFolder = runner.ResultFolder;
 
-        await runner.RunAsync(StandInDrive.Letter, _output, new ExtractDiscOptions { ExtractScope = DvdExtractScope.Menus }, null);
+        await runner.RunAsync(StandInDrive.Letter, _folder, new ExtractDiscOptions { ExtractScope = DvdExtractScope.Menus }, null);
 
         Assert.NotEqual(clipsFolder, runner.ResultFolder);
         foreach (var menu in new[] { "VIDEO_TS.VOB", "VTS_01_0.VOB" })
@@ -45,7 +45,7 @@ public class ExtractTests(StandInDrive drive)
     public async Task RefusesDriveWithoutVideoTs()
     {
         var error = await Assert.ThrowsAsync<DirectoryNotFoundException>(
-            () => new DiscExtractRunner().RunAsync("Q", _output, new ExtractDiscOptions(), null));
+            () => new DiscExtractRunner().RunAsync("Q", _folder, new ExtractDiscOptions(), null));
         Assert.Contains("No VIDEO_TS", error.Message);
     }
 
@@ -54,7 +54,7 @@ public class ExtractTests(StandInDrive drive)
     {
         Assert.All(["d", "D:", "D:\\", " d: "], text => Assert.Equal("D", ExtractDestination.NormalizeDrivePath(text)));
         Assert.Throws<ArgumentException>(() => ExtractDestination.NormalizeDrivePath("DVD"));
-        Assert.Equal(_output, ExtractDestination.ResolveRoot(ExtractDestinationKind.Browse, _output));
+        Assert.Equal(_folder, ExtractDestination.ResolveRoot(ExtractDestinationKind.Browse, _folder));
         Assert.Throws<ArgumentException>(() => ExtractDestination.ResolveRoot(ExtractDestinationKind.Browse));
     }
 
@@ -93,4 +93,6 @@ public class ExtractTests(StandInDrive drive)
             [EncodeTargetFormat.Mp4, EncodeTargetFormat.Mp4, EncodeTargetFormat.KeepFile],
             new[] { "mp4", "MP4", "avi" }.Select(WindowsShellIntegration.ParseEncode));
     }
+
+    public void Dispose() => Directory.Delete(_folder, recursive: true);
 }
