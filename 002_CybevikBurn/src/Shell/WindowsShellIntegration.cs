@@ -1,5 +1,5 @@
-using Cybevik.Core.Models;
 using System.Runtime.Versioning;
+using Cybevik.Core.Models;
 using Microsoft.Win32;
 
 namespace Cybevik.Burn.Shell;
