@@ -104,7 +104,7 @@ public partial class MainWindow
             await _burnService.BurnAsync(
                 BurnSourceBox.Text,
                 RecorderBox.SelectedItem as string ?? "",
-                string.IsNullOrWhiteSpace(VolumeLabelBox.Text) ? null : VolumeLabelBox.Text.Trim(),
+                VolumeLabelBox.Text.Trim(),
                 VerifyBox.IsChecked == true,
                 progress);
         }

@@ -155,7 +155,13 @@ public static class ShellCommandHost
         var window = new ExtractDiscWindow(
             normalizedDrive + ":\\",
             outputRoot,
-            new ExtractDiscOptions { ShellFastPath = false });
+            new ExtractDiscOptions
+            {
+                ShellFastPath = false,
+                ExtractScope = scope,
+                PostRipEncode = encodeAfter,
+                EncodeAfterRip = encodeAfter != Core.Models.EncodeTargetFormat.KeepFile
+            });
 
         window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
         window.ShowInTaskbar = true;

@@ -72,7 +72,7 @@ public sealed class DiscBurnService
                 contentRoot = PathValidation.RequireExistingDirectory(sourcePath, "path");
                 // An explicit label wins; otherwise the folder name is used, e.g. "C:\Photos\Trip"
                 // gives "Trip".
-                volumeLabel ??= new DirectoryInfo(contentRoot).Name;
+                volumeLabel = string.IsNullOrWhiteSpace(volumeLabel) ? new DirectoryInfo(contentRoot).Name : volumeLabel;
             }
             else
             {
@@ -91,7 +91,7 @@ public sealed class DiscBurnService
                 // Extraction messages are all reported at a fixed 15 percent.
                 _isoService.ExtractAll(sourcePath, extractedRoot, new Progress<string>(m => Report(progress, m, 15)));
                 contentRoot = extractedRoot;
-                volumeLabel ??= Path.GetFileNameWithoutExtension(sourcePath);
+                volumeLabel = string.IsNullOrWhiteSpace(volumeLabel) ? Path.GetFileNameWithoutExtension(sourcePath) : volumeLabel;
             }
 
             // Checked between stages only; once Write starts, the token is not consulted again.
