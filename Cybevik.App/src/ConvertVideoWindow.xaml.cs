@@ -139,7 +139,7 @@ public partial class ConvertVideoWindow
             return;
         }
 
-        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+        Process.Start(new ProcessStartInfo
         {
             FileName = _outputDirectoryResult,
             UseShellExecute = true

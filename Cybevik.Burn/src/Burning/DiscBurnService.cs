@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using Cybevik.Burn.Interop;
 using Cybevik.Core.Iso;
 using Cybevik.Core.Models;
